@@ -270,7 +270,7 @@ namespace PS.MelveNex
                     // sets. A false result means the user and server pair is already stored.
                     bool result = setUserSettings.AppendUserSettings(sRecipient, sUserName, sPassword, sPOP3Server, sPOP3Port,
                                     enableSsl, sIgnoreInvalidCertificate, (byte)sAuthenticationMode, enableConnection,
-                                    leaveMessageOnPop3Server, sDaysToLeaveOnServer, (Int32)(Byte)sTimeOut, sAutoDetectRecipient,
+                                    leaveMessageOnPop3Server, sDaysToLeaveOnServer, (Int32)sTimeOut, sAutoDetectRecipient,
                                     customHeadersIncoming, String.Empty, String.Empty, useImap, sImapFolder);
 
                     if (result == true)
