@@ -85,7 +85,7 @@ namespace PS.MelveNex
 			}
 
 			
-			[Parameter(Position=6,ValueFromPipeline=true,ValueFromPipelineByPropertyName=true)]
+			[Parameter(Position=7,ValueFromPipeline=true,ValueFromPipelineByPropertyName=true)]
 			[ValidateNotNullOrEmpty]
 			public string MailAddress
 			{
@@ -94,7 +94,7 @@ namespace PS.MelveNex
 			}
 
 			
-			[Parameter(Position=7,ValueFromPipeline=true,ValueFromPipelineByPropertyName=true)]
+			[Parameter(Position=8,ValueFromPipeline=true,ValueFromPipelineByPropertyName=true)]
 			[ValidateNotNullOrEmpty]
 			public EnumOfParameters.OnOff EnabEventLog
 			{
