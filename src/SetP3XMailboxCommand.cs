@@ -296,9 +296,9 @@ namespace PS.MelveNex
                         _ImapMode = Convert.ToBoolean(ByteProtocol);
                         WriteObject("Index N. " + (MBIndex + 1).ToString() + ". Updating Protocol: " + Protocol.ToString());
 
-                        // Switching to IMAP with no folder set defaults the folder to "Inbox". A
+                        // Switching to IMAP with no folder set, or an empty one, defaults the folder to "Inbox". A
                         // folder passed in this same call still overrides it below.
-                        if ((_ImapMode) && (_ImapFolder == null))
+                        if ((_ImapMode) && String.IsNullOrEmpty(_ImapFolder))
                             _ImapFolder = "Inbox";
                     }
 
