@@ -25,12 +25,8 @@ namespace System.Management.Automation.Runspaces
         public CmdletConfigurationEntry(string name, Type implementingType, string helpFileName)
         {
             Name = name;
-            ImplementingType = implementingType;
-            HelpFileName = helpFileName;
         }
 
         public string Name { get; private set; }
-        public Type ImplementingType { get; private set; }
-        public string HelpFileName { get; private set; }
     }
 }
