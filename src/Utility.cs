@@ -57,7 +57,7 @@ namespace PS.MelveNex
           }
           else
           {
-              string strRegex = @"^([a-zA-Z0-9_\-\.]+)@((\[[0-9]{1,3}" + @"\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([a-zA-Z0-9\-]+\." + @")+))([a-zA-Z]{2,5}|[0-9]{1,3})(\]?)$";
+              string strRegex = @"^([a-zA-Z0-9_\-\.\+]+)@((\[[0-9]{1,3}" + @"\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([a-zA-Z0-9\-]+\." + @")+))([a-zA-Z]{2,}|[0-9]{1,3})(\]?)$";
               Regex re = new Regex(strRegex);
               return re.IsMatch(inputEmail);
           }

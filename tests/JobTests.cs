@@ -119,13 +119,15 @@ namespace PS.MelveNex.Tests
         {
             string output = pwsh.Run("Start-P3XConnector\nSet-P3XConnector mail.example.com\n" +
                 "Set-P3XConnector -ExchangePort 587 -Interval 10 -SSL On -MailAddress admin@example.com\n" +
-                "Set-P3XConnector -MailAddress not-an-address\nSet-P3XConnector -Interval 0\nGet-P3XConnector");
+                "Set-P3XConnector -MailAddress not-an-address\nSet-P3XConnector -Interval 0\n" +
+                "Set-P3XConnector -MailAddress p3x+admin@example.support\nGet-P3XConnector");
 
             Assert.Contains("not-an-address is not a valid e-mail address.", output);
             Assert.Contains("Exchange Server   :   mail.example.com\nSMTP Port         :   587\nThreads           :   10\n" +
                 "Interval (min.)   :   10\nSSL Mode          :   On\n", output);
-            Assert.Contains("Send Mail to      :   admin@example.com\n", output);
-            Assert.Equal("Running\n129\n129\n", File.ReadAllText(pwsh.ServiceFile));
+            Assert.Contains("Updating notification mail address: admin@example.com\n", output);
+            Assert.Contains("Send Mail to      :   p3x+admin@example.support\n", output);
+            Assert.Equal("Running\n129\n129\n129\n", File.ReadAllText(pwsh.ServiceFile));
         }
 
         [Fact]
