@@ -244,7 +244,7 @@ namespace PS.MelveNex
                                 case "3":
                                     // Authentication codes 1 to 4 map to the names below; any
                                     // other code, including 0, is shown as AUTO.
-                                    vWrite = "CRAM-D5";
+                                    vWrite = "CRAM-MD5";
                                     break;
 
                                 case "4":
@@ -320,6 +320,7 @@ namespace PS.MelveNex
                             }
                             catch
                             {
+                                vWrite = string.Empty;
                             }
                             break;
                     }
