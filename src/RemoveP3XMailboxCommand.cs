@@ -78,8 +78,9 @@ namespace PS.MelveNex
                                                     int retValue = setUserSettings.DeleteUserSettings(getUserSettings.Getmailbox_name[j], getUserSettings.GetserverName[j]);
 
                                                     // Records the 1-based position from the snapshot for
-                                                    // the summary message.
-                                                    availableIndex += (j + 1).ToString() + ", ";
+                                                    // the summary message, when the store deleted it.
+                                                    if (retValue > 0)
+                                                        availableIndex += (j + 1).ToString() + ", ";
                                                     try
                                                     {
                                                         // A failure to notify the service is ignored. The
@@ -124,7 +125,8 @@ namespace PS.MelveNex
 	                                        {
 	                                            int retValue = setUserSettings.DeleteUserSettings(getUserSettings.Getmailbox_name[jj], getUserSettings.GetserverName[jj]);
 
-	                                            availableIndex += (jj + 1).ToString() + ", ";
+	                                            if (retValue > 0)
+	                                                availableIndex += (jj + 1).ToString() + ", ";
 	                                            try
 	                                            {
 	                                                ServiceCommand.UpdateUserSetting();
@@ -149,7 +151,8 @@ namespace PS.MelveNex
                                     {
                                         int retValue = setUserSettings.DeleteUserSettings(getUserSettings.Getmailbox_name[i], getUserSettings.GetserverName[i]);
 
-                                        availableIndex += (i + 1).ToString() + ", ";
+                                        if (retValue > 0)
+                                            availableIndex += (i + 1).ToString() + ", ";
                                         try
                                         {
                                             ServiceCommand.UpdateUserSetting();
