@@ -40,10 +40,10 @@ namespace PS.MelveNex
             GetUserSettingsObject.ReadUserSettings(); 
             int IndexOfArray;
             // GetHowManyUsers is used as the last valid 0-based index, not a count: loops run to u
-            // <= t. A negative value means nothing is stored and nothing is printed.
-            int t = GetUserSettingsObject.GetHowManyUsers;
+            // <= lastIndex. A negative value means nothing is stored and nothing is printed.
+            int lastIndex = GetUserSettingsObject.GetHowManyUsers;
 
-            if (t >= 0)
+            if (lastIndex >= 0)
             {
                 if (IndexOfSearch != null)
                 {
@@ -56,9 +56,7 @@ namespace PS.MelveNex
                         if (sTmp.Contains(":"))
                         {
                             // We found 2 items, the username & servername.
-                            string[] ArrTmp = null;
-                            ArrTmp = new string[2];
-                            ArrTmp = Utility.SplitItems((string)IndexOfSearch[inLoop], ':');
+                            string[] ArrTmp = Utility.SplitItems(sTmp, ':');
 
                             string username = ArrTmp[0];
                             string servername = ArrTmp[1];
@@ -68,7 +66,7 @@ namespace PS.MelveNex
                             // The username must match exactly, but the server name is compared
                             // case-insensitively. Only the first match is used, and a pair with no
                             // match prints nothing and raises no error.
-                            for (int u = 0; u <= t; u++)
+                            for (int u = 0; u <= lastIndex; u++)
                             {
                                 if ((GetUserSettingsObject.Getmailbox_name[u] == username) && (GetUserSettingsObject.GetserverName[u].ToLower() == servername.ToLower()))
                                 {
@@ -91,18 +89,18 @@ namespace PS.MelveNex
                                 // The index is given 1-based and stored 0-based, so "3" selects
                                 // slot 2. Text that is not a number writes an error and moves on
                                 // to the next entry.
-                                IndexOfArray = Convert.ToInt32((string)IndexOfSearch[inLoop]) - 1;
+                                IndexOfArray = Convert.ToInt32(sTmp) - 1;
                             }
-                            catch (Exception ArgumentOutOfRange)
+                            catch (Exception e)
                             {
                                 IndexOfArray = 0;
-                                WriteError(new ErrorRecord(ArgumentOutOfRange, "*************************", ErrorCategory.InvalidOperation, IndexOfArray));
+                                WriteError(new ErrorRecord(e, "*************************", ErrorCategory.InvalidOperation, IndexOfArray));
                                 continue;
                             }
 
                             // An index out of range, including "0", which becomes -1, is skipped
                             // without an error.
-                            if ((IndexOfArray >= 0) && (IndexOfArray <= t))
+                            if ((IndexOfArray >= 0) && (IndexOfArray <= lastIndex))
                             {
                                 GetAllArguments = FncGetAllParameters(IndexOfArray, GetUserSettingsObject);
                                 EnumItem(IndexOfArray, ConfigurationVoice, GetAllArguments);
@@ -113,7 +111,7 @@ namespace PS.MelveNex
                 }
                 else
                 {
-                    for (IndexOfArray = 0; IndexOfArray <= t; IndexOfArray++)
+                    for (IndexOfArray = 0; IndexOfArray <= lastIndex; IndexOfArray++)
                     {
                         GetAllArguments = FncGetAllParameters(IndexOfArray, GetUserSettingsObject);
                         EnumItem(IndexOfArray, ConfigurationVoice, GetAllArguments);
@@ -276,22 +274,22 @@ namespace PS.MelveNex
                         case "Connection Time Out":
                             vWrite = "No limits";
 
-                            int intSselectTypeOut;
+                            int intTimeOut;
                             try
                             {
                                 // The stored value is in seconds and shown in whole minutes, so
                                 // 300 becomes "5 Minutes" and 90 becomes "1 Minutes". Zero, a
                                 // negative value or text that is not a number shows "No limits".
-                                intSselectTypeOut = Convert.ToInt32(GetAllArguments[inLoop].ToString());
+                                intTimeOut = Convert.ToInt32(GetAllArguments[inLoop].ToString());
                             }
                             catch
                             {
-                                intSselectTypeOut = 0;
+                                intTimeOut = 0;
                             }
-                            if (intSselectTypeOut > 0)
+                            if (intTimeOut > 0)
                             {
-                                intSselectTypeOut = intSselectTypeOut / 60;
-                                vWrite = intSselectTypeOut.ToString() + " Minutes";
+                                intTimeOut = intTimeOut / 60;
+                                vWrite = intTimeOut.ToString() + " Minutes";
                             }
 
                             break;
