@@ -39,7 +39,7 @@ namespace PS.MelveNex
         /// <summary>
         /// Starts as an empty key, which matches no mailbox, so nothing is updated.
         /// </summary>
-        private EnumOfParameters.IDSearchIndex MBSearchPK = (EnumOfParameters.IDSearchIndex)string.Empty;
+        private EnumOfParameters.IDSearchIndex MBSearchPK = string.Empty;
 
         [Parameter(Position = 0, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true), ValidateNotNullOrEmpty]
 
@@ -184,21 +184,19 @@ namespace PS.MelveNex
                 bool _ImapMode = false;
                 string _ImapFolder = string.Empty;
 
-                string _StrVoid = (string)MBSearchPK;
+                string _searchKey = (string)MBSearchPK;
                 try
                 {
                     // A numeric key is 1-based. In the pair form, the search stores u + 1 so that
                     // the shared decrement below turns both forms into the 0-based slot.
-                    MBIndex = Convert.ToInt32((string)MBSearchPK);
+                    MBIndex = Convert.ToInt32(_searchKey);
                 }
                 catch
                 {
-                    if (_StrVoid.Contains(":"))
+                    if (_searchKey.Contains(":"))
                     {
                         // We found 2 items, the username & servername.
-                        string[] ArrTmp = null;
-                        ArrTmp = new string[2];
-                        ArrTmp = Utility.SplitItems((string)MBSearchPK, ':');
+                        string[] ArrTmp = Utility.SplitItems(_searchKey, ':');
 
                         // start search.
                         for (int u = 0; u <= GetUserSettingsObject.GetHowManyUsers; u++)
@@ -231,7 +229,7 @@ namespace PS.MelveNex
                     clone_serverName = GetUserSettingsObject.GetserverName[MBIndex];
                     try
                     {
-                        _serverPort = Convert.ToInt32((GetUserSettingsObject.GetserverPort[MBIndex]));
+                        _serverPort = Convert.ToInt32(GetUserSettingsObject.GetserverPort[MBIndex]);
                     }
                     catch
                     {
@@ -408,11 +406,11 @@ namespace PS.MelveNex
                         else
                             WriteWarning("The user '" + _user_name + "' combined with the server '" + clone_serverName + "' already exists.");
                     }
-                    catch (Exception Erno)
+                    catch (Exception e)
                     {
                         // Any failure during the write is reported as a rights problem, whatever
                         // its actual cause.
-                        WriteError(new ErrorRecord(Erno, "Insufficient rights. Powershell must be run as administrator.", ErrorCategory.InvalidOperation, "NULL"));
+                        WriteError(new ErrorRecord(e, "Insufficient rights. Powershell must be run as administrator.", ErrorCategory.InvalidOperation, "NULL"));
                     }
 
                     // Free memory.
