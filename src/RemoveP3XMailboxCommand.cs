@@ -38,7 +38,7 @@ namespace PS.MelveNex
                     getUserSettings.ReadUserSettings();
 
                     int howManyUsers = getUserSettings.GetHowManyUsers + 1;		// + 1 e' per creare un numero finto utente atta a non far andare negli errori il master setup
-                    string availableIndex = String.Empty;
+                    string deletedIndex = String.Empty;
 
                     // yesToAll and noToAll are shared by every prompt in this call, so a single
                     // answer of yes to all or no to all covers every remaining target.
@@ -60,10 +60,9 @@ namespace PS.MelveNex
                                 // the first match is removed.
                                 if (myIndex.Contains(':'))
                                 {
-                                    string[] stringParam = new string[2];
                                     // Only the first two parts are read. For "a:b:c" the mailbox
                                     // is "a" and the server is "b".
-                                    stringParam = Utility.SplitItems((string)IndexOfSearch[i], ':');
+                                    string[] stringParam = Utility.SplitItems(myIndex, ':');
                                     string mailbox_name = stringParam[0];
                                     string serverName = stringParam[1];
 
@@ -80,7 +79,7 @@ namespace PS.MelveNex
                                                     // Records the 1-based position from the snapshot for
                                                     // the summary message, when the store deleted it.
                                                     if (retValue > 0)
-                                                        availableIndex += (j + 1).ToString() + ", ";
+                                                        deletedIndex += (j + 1).ToString() + ", ";
                                                     try
                                                     {
                                                         // A failure to notify the service is ignored. The
@@ -107,7 +106,7 @@ namespace PS.MelveNex
 										// Converts the 1-based input to a 0-based index. For
 										// example, "1" becomes 0. Text that is not a number writes
 										// an error, and processing moves on to the next entry.
-										jj = Convert.ToInt32((string)IndexOfSearch[i]) - 1;
+										jj = Convert.ToInt32(myIndex) - 1;
 									}
 									catch (Exception e)
 									{
@@ -126,7 +125,7 @@ namespace PS.MelveNex
 	                                            int retValue = setUserSettings.DeleteUserSettings(getUserSettings.Getmailbox_name[jj], getUserSettings.GetserverName[jj]);
 
 	                                            if (retValue > 0)
-	                                                availableIndex += (jj + 1).ToString() + ", ";
+	                                                deletedIndex += (jj + 1).ToString() + ", ";
 	                                            try
 	                                            {
 	                                                ServiceCommand.UpdateUserSetting();
@@ -152,7 +151,7 @@ namespace PS.MelveNex
                                         int retValue = setUserSettings.DeleteUserSettings(getUserSettings.Getmailbox_name[i], getUserSettings.GetserverName[i]);
 
                                         if (retValue > 0)
-                                            availableIndex += (i + 1).ToString() + ", ";
+                                            deletedIndex += (i + 1).ToString() + ", ";
                                         try
                                         {
                                             ServiceCommand.UpdateUserSetting();
@@ -167,10 +166,10 @@ namespace PS.MelveNex
 
                         // Builds the summary from the deleted positions. For example, "1, 3, " is
                         // trimmed to "1, 3".
-                        if (availableIndex.Length > 0)
+                        if (deletedIndex.Length > 0)
                         {
-                            availableIndex = availableIndex.Remove(availableIndex.Length - 2, 2);
-                            WriteObject("The following mailboxes: " + availableIndex + " are been deleted.");
+                            deletedIndex = deletedIndex.Remove(deletedIndex.Length - 2, 2);
+                            WriteObject("The following mailboxes: " + deletedIndex + " are been deleted.");
                         }
                         else
                             WriteWarning("No mailboxes to process.");
