@@ -18,7 +18,7 @@ namespace PS.MelveNex
 			/// negative value as not supplied.
 			/// </summary>
 			private int sExchangePort = -1;
-			private int sExchangeTherads = -1;
+			private int sExchangeThreads = -1;
 			private int sExchangeInterval = -1;
 			private int sExchangeSSL = -1;
 			private int sSMTPDeleteUnableMessage = -1;
@@ -46,8 +46,8 @@ namespace PS.MelveNex
 			[ValidateNotNullOrEmpty]
 			public int Threads
 			{
-				get { return sExchangeTherads; }
-				set { sExchangeTherads = value; }
+				get { return sExchangeThreads; }
+				set { sExchangeThreads = value; }
 			}
 			
 			[Parameter(Position=3,ValueFromPipeline=true,ValueFromPipelineByPropertyName=true)]
@@ -113,14 +113,14 @@ namespace PS.MelveNex
                     ExchangeConnectorSettings.GetConfiguration getConfiguration = new ExchangeConnectorSettings.GetConfiguration();
                     // Every value starts from the stored configuration, because WriteConfiguration
                     // rewrites all fields at once.
-                    int exchangeTherads = getConfiguration.GetmaxConnections;
+                    int exchangeThreads = getConfiguration.GetmaxConnections;
                     int exchangeInterval = getConfiguration.Getinterval;
                     string exchangeServerName = getConfiguration.GetexchangeServer;
                     string exchangeServerPort = getConfiguration.GetsmtpPort;
                     bool enableExchangeSsl = getConfiguration.GetsmtpSsl;
                     bool smtpDeleteUnableMessage = getConfiguration.GetSMTPDeleteUnableMessage;
                     bool enableSendMail = getConfiguration.GetSendServiceMail;
-                    string sendmail = getConfiguration.GetServiceMailTO;
+                    string serviceMailTo = getConfiguration.GetServiceMailTO;
                     bool enableEventLog = getConfiguration.GetEnableEventLog;
                     //-------------------------------
 
@@ -162,11 +162,11 @@ namespace PS.MelveNex
                     }
 
                     // Thread counts outside 1..300 are ignored without a message.
-                    if (sExchangeTherads > 0 && sExchangeTherads <= 300)
+                    if (sExchangeThreads > 0 && sExchangeThreads <= 300)
                     {
-                        exchangeTherads = sExchangeTherads;
+                        exchangeThreads = sExchangeThreads;
                         do_update = true;
-                        WriteObject("Updating Threads limit: " + sExchangeTherads);
+                        WriteObject("Updating Threads limit: " + sExchangeThreads);
                     }
 
                     if (sSMTPDeleteUnableMessage >= 0)
@@ -189,7 +189,7 @@ namespace PS.MelveNex
                         // own it does not trigger an update.
                         if (Utility.isEmail(sMailAddress))
                         {
-                              sendmail = sMailAddress;
+                              serviceMailTo = sMailAddress;
                               do_update = true;
                               WriteObject("Updating notification mail address: " + sMailAddress);
                         }
@@ -210,8 +210,8 @@ namespace PS.MelveNex
                     // setting passed its check.
                     if (do_update)
                     {
-                        setConfiguration.WriteConfiguration(0, exchangeTherads, exchangeInterval, exchangeServerName, exchangeServerPort,
-                                                            enableExchangeSsl, smtpDeleteUnableMessage, enableSendMail, sendmail, enableEventLog);
+                        setConfiguration.WriteConfiguration(0, exchangeThreads, exchangeInterval, exchangeServerName, exchangeServerPort,
+                                                            enableExchangeSsl, smtpDeleteUnableMessage, enableSendMail, serviceMailTo, enableEventLog);
                         setConfiguration = null;
                         try
                         {
