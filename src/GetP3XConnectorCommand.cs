@@ -22,26 +22,26 @@ namespace PS.MelveNex
 				WriteObject("Interval (min.)   :   " + getConfiguration.Getinterval, true);
 				// Boolean settings are shown as On or Off, following the On/Off values that
 				// Set-P3XConnector accepts.
-				string retvalue = @"Off";
+				string sslMode = @"Off";
                 if (getConfiguration.GetsmtpSsl)
-                    retvalue = @"On";
-				WriteObject("SSL Mode          :   " + retvalue, true);
+                    sslMode = @"On";
+				WriteObject("SSL Mode          :   " + sslMode, true);
 				// The reject mode text follows the SMTPDeleteUnableMessage flag. False means the
 				// message is kept on the POP3 server.
-				string retvalue1 = @"The message will remain on the POP3 server";
+				string rejectMode = @"The message will remain on the POP3 server";
                 if (getConfiguration.GetSMTPDeleteUnableMessage)
-                    retvalue1 = @"The message will be deleted permanently";
-				WriteObject("Reject Mode       :   " + retvalue1, true);
-				string retvalue2 = @"Off";
+                    rejectMode = @"The message will be deleted permanently";
+				WriteObject("Reject Mode       :   " + rejectMode, true);
+				string sendServiceMail = @"Off";
                 if (getConfiguration.GetSendServiceMail)
-                    retvalue2 = @"On";
-				WriteObject("Send Service Mail :   " + retvalue2, true);
+                    sendServiceMail = @"On";
+				WriteObject("Send Service Mail :   " + sendServiceMail, true);
 				WriteObject("Send Mail to      :   " + getConfiguration.GetServiceMailTO, true);
-				string retvalue3 = @"Off";
+				string enableEventLog = @"Off";
 
                 if (getConfiguration.GetEnableEventLog)
-                    retvalue3 = @"On";
-				WriteObject("Enable Event Log  :   " + retvalue3, true);
+                    enableEventLog = @"On";
+				WriteObject("Enable Event Log  :   " + enableEventLog, true);
                 WriteObject("Service status    :   " + ServiceCommand.ServiceMonitor(), true);
                 WriteObject(String.Empty);
 			}
